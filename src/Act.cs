@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Godot;
-using Jalbero.Debug;
 
 namespace PelroVex
 {

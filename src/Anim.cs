@@ -1,4 +1,3 @@
-using Jalbero.Debug;
 using System;
 using System.Collections.Generic;
 using Godot;

@@ -1,4 +1,3 @@
-using Jalbero.Debug;
 using Godot;
 
 namespace PelroVex

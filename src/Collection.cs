@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Jalbero.Debug;
 
 namespace PelroVex
 {

@@ -201,7 +201,7 @@ public static class Data {
 	private static async Task LoadExternalData() {
 		Debug.Log("Loading External Data");
 
-		string directory = Path.GetDirectoryName(OS.GetExecutablePath()) + "\\json\\";
+		string directory = Path.GetDirectoryName(OS.GetExecutablePath()) + "/json/";
 
 		string itemsJsonPath = directory + ITEMS_JSON_NAME;
 		string animsJsonPath = directory + ANIM_JSON_NAME;

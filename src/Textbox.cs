@@ -91,7 +91,7 @@ public partial class Textbox : Control
 		_instance.Close();
 	}
 
-	public static void PopulateChoices(Act[] options)
+	public static void PopulateChoices(Act[] options = null)
 	{
 		_instance._textChoice.Populate(options);
 	}
@@ -123,6 +123,33 @@ public partial class Textbox : Control
 		}
 
 		ProcessInput();
+	}
+
+	private void ProcessOpening(double delta)
+	{
+		// The masks slide from closed to open as the percent rises at _lerpSpeed per second.
+		_maskPercent = Mathf.Min(_maskPercent + (float)delta * _lerpSpeed, 1);
+		_topMask.Position = _topClosed.Lerp(_topOpen, _maskPercent);
+		_bottomMask.Position = _bottomClosed.Lerp(_bottomOpen, _maskPercent);
+
+		if (_maskPercent >= 1)
+		{
+			_isOpening = false;
+		}
+	}
+
+	private void ProcessClosing(double delta)
+	{
+		// The reverse of opening; the box hides once the masks are closed.
+		_maskPercent = Mathf.Min(_maskPercent + (float)delta * _lerpSpeed, 1);
+		_topMask.Position = _topOpen.Lerp(_topClosed, _maskPercent);
+		_bottomMask.Position = _bottomOpen.Lerp(_bottomClosed, _maskPercent);
+
+		if (_maskPercent >= 1)
+		{
+			_isClosing = false;
+			Hide();
+		}
 	}
 
 	private void Print()

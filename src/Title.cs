@@ -1,5 +1,4 @@
 using Godot;
-using Jalbero.Debug;
 using System;
 using System.Threading.Tasks;
 using Range = Godot.Range;

@@ -122,15 +122,15 @@ public static class Utility {
 	}
 
 	public static string GetFilePath(string filename, string subdir = "") {
-        // Subdirectory paths are joined with a backslash, so external assets resolve under folders
+        // Subdirectory paths are joined with a forward slash, so external assets resolve under folders
         // such as "audio" beside the executable.
-        string finalName = string.IsNullOrEmpty(subdir) ? filename : subdir + "\\" + filename;
+        string finalName = string.IsNullOrEmpty(subdir) ? filename : subdir + "/" + filename;
         return GetExeDirectoryFilePath(finalName);
     }
 
     public static string GetExeDirectoryFilePath(string filename) {
         string exeDir = Path.GetDirectoryName(OS.GetExecutablePath());
-        string filepath = exeDir + "\\" + filename;
+        string filepath = exeDir + "/" + filename;
         return filepath;
     }
 

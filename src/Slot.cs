@@ -1,0 +1,8 @@
+namespace PelroVex;
+
+public enum Slot {
+	Weapon,
+	Armor,
+	Helmet,
+	Accessory
+}
