@@ -269,6 +269,7 @@ namespace Godot
                 else if (section == "input" && (match = Regex.Match(line, @"^(\w+)=")).Success) Input.Actions.Add(match.Groups[1].Value);
             }
             ViewportSize = new Vector2(width, height);
+            Directory.CreateDirectory(UserDir);
         }
 
         private static void ReadInput(object state)
