@@ -43,7 +43,7 @@ public abstract class BaseTest {
 	/// <summary>
 	/// Presses an input action for a few frames, then releases it.
 	/// </summary>
-	protected static async Task Press(string action, double seconds = 0.05) {
+	public static async Task PressAsync(string action, double seconds = 0.05) {
 		Input.ActionPress(action);
 		await Utility.WaitForSeconds(seconds);
 		Input.ActionRelease(action);

@@ -193,9 +193,9 @@ public static class Data {
 
 		// Default sprite and audio lists load even when a JSON file failed, so the sprite and
 		// audio lookups still have their lists.
-		await LoadInternalDefaultData();
+		bool defaultsLoaded = await LoadInternalDefaultData();
 
-		return success;
+		return success && defaultsLoaded;
 	}
 
 	private static async Task LoadExternalData() {
@@ -242,16 +242,15 @@ public static class Data {
 		});
 	}
 
-	private static async Task LoadInternalDefaultData() {
+	private static async Task<bool> LoadInternalDefaultData() {
 		Debug.Log("Loading Default Sprite Data...");
 
 		Collection collection = Utility.LoadJsonFromFile<Collection>(RES_JSON_PATH + INTERNAL_DEFAULT_JSON_NAME);
-		// Sanitize is called before the null check, so a missing default.json fails here rather
-		// than reaching the log line.
-		collection.Sanitize();
 		if (collection == null) {
 			Debug.Log("Error Loading Default JSON");
+			return false;
 		}
+		collection.Sanitize();
 
 		_defaultAudio = collection.Audio;
 		_defaultSprites = collection.Sprites;
@@ -274,6 +273,8 @@ public static class Data {
 			}
 			await ExportInternalFiles(exportFilePaths);
 		}
+
+		return true;
 	}
 
 	private static async Task ExportInternalMaps(List<string> internalMapNames) {

@@ -29,6 +29,8 @@ namespace PelroVex
             Fader.ShowImmediate();
             Fader.FadeOut(2);
             Music.PlayStream(Data.Start.TitleMusic, Data.Start.TitleMusicVolume);
+            // New Game hides the choice, so it is shown again each time the title comes back.
+            _instance._textChoice.Show();
             _instance.SetProcess(true);
             _instance.Show();
         }

@@ -22,5 +22,6 @@ public static class FmodManager {
 
 	public static void Unload() {
 		Initialized = false;
+		Console.WriteLine("FMOD unloaded");
 	}
 }

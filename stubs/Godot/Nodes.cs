@@ -61,9 +61,17 @@ namespace Godot
 
     public class RefCounted : GodotObject { }
 
-    public class SceneTree : GodotObject
+    public class MainLoop : GodotObject { }
+
+    public static class Engine
     {
-        internal SceneTree() { Root = new Window { Name = "root" }; Root.EnterTreeAsRoot(this); }
+        internal static SceneTree Tree { get; set; }
+        public static MainLoop GetMainLoop() => Tree;
+    }
+
+    public class SceneTree : MainLoop
+    {
+        internal SceneTree() { Engine.Tree = this; Root = new Window { Name = "root" }; Root.EnterTreeAsRoot(this); }
         public Window Root { get; }
         public void Quit(int exitCode = 0) => StandIn.RequestQuit(exitCode);
     }

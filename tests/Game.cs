@@ -1,0 +1,63 @@
+using System.Diagnostics;
+using System.IO;
+using System.Threading.Tasks;
+using Godot;
+
+namespace PelroVex;
+
+/// <summary>
+/// Test helpers: the bundled data loaded once into this running game, and the built game run as a
+/// separate process with key commands on its standard input.
+/// </summary>
+public static class Game {
+	public static string ExeDir => Path.GetDirectoryName(OS.GetExecutablePath());
+
+	public static async Task LoadDataAsync() {
+		if (Data.Start == null) {
+			await Data.LoadAsync();
+		}
+	}
+
+	/// <summary>
+	/// A node of the running game's tree by its path under the root, e.g. "Main/Title/Choice".
+	/// </summary>
+	public static T Find<T>(string path) where T : Node {
+		Node node = ((SceneTree)Godot.Engine.GetMainLoop()).Root;
+		foreach (string name in path.Split('/')) {
+			node = node?.FindChild(name, false, false);
+		}
+		return node as T;
+	}
+
+	/// <summary>
+	/// Loads the data, shows the title and picks New Game, as a player does.
+	/// </summary>
+	public static async Task NewGameAsync() {
+		await LoadDataAsync();
+		World.ClearMap();
+		Title.Activate();
+		Find<TextChoice>("Main/Title/Choice").Index = 0;
+		await Utility.WaitForSeconds(0.6);
+		await BaseTest.PressAsync("a");
+		await Utility.WaitForSeconds(1.2);
+	}
+
+	public static async Task<(int ExitCode, string Output)> RunAsync(string input, string workingDir = null, params string[] args) {
+		var info = new ProcessStartInfo(OS.GetExecutablePath()) {
+			RedirectStandardInput = true,
+			RedirectStandardOutput = true,
+			RedirectStandardError = true,
+			WorkingDirectory = workingDir ?? Directory.GetCurrentDirectory(),
+		};
+		foreach (string arg in args) {
+			info.ArgumentList.Add(arg);
+		}
+		using Process process = Process.Start(info);
+		await process.StandardInput.WriteAsync(input);
+		process.StandardInput.Close();
+		Task<string> errors = process.StandardError.ReadToEndAsync();
+		string output = await process.StandardOutput.ReadToEndAsync();
+		await process.WaitForExitAsync();
+		return (process.ExitCode, output + await errors);
+	}
+}
