@@ -5,7 +5,8 @@ namespace PelroVex
 {
     public partial class AnimatedSprite : Sprite2D
     {
-        int _frame;
+        // No frame is set yet, so the first SetFrame, even of frame 0, sets the region.
+        int _frame = -1;
         Dictionary<string, Anim> _animations = new();
         int _animFrame;
         int _frameWidth = 64;

@@ -86,10 +86,12 @@ namespace PelroVex
 			// The extension is lower-cased and has no dot, so "Song.XM" matches "xm".
 			if (MODULE_FILE_EXT.Contains(filename?.GetExtension().ToLower()))
 			{
+				// The module replaces a playing stream, which is stopped like the old module.
+				_instance.Stop();
 				PlayModule(filename, vol);
 				return;
 			}
-			PlayStream(Data.TryLoadAudio(filename));
+			PlayStream(Data.TryLoadAudio(filename), vol);
 		}
 
 		public static void PlayModule(string filename, float vol = 1f)
@@ -108,7 +110,7 @@ namespace PelroVex
 			 _moduleIsPlaying = true;
 		}
 
-		public static void PlayStream(AudioStream audioStream)
+		public static void PlayStream(AudioStream audioStream, float vol = 1f)
 		{
 			_instance.Stop();
 			if (audioStream == null) return;
@@ -119,7 +121,8 @@ namespace PelroVex
 				_instance.Stream.Dispose();
 			}
 			_instance.Stream = audioStream;
-			_instance.VolumeDb = Utility.GetDbFromPercent(GLOBAL_VOLUME);
+			// Track volume is scaled by the global one, as for a module.
+			_instance.VolumeDb = Utility.GetDbFromPercent(vol * GLOBAL_VOLUME);
 			_instance.Play();
 		}
 

@@ -42,6 +42,26 @@ public static class Game {
 		await Utility.WaitForSeconds(1.2);
 	}
 
+	/// <summary>
+	/// Presses A until the text box has closed.
+	/// </summary>
+	public static async Task CloseTextAsync() {
+		for (int i = 0; i < 10 && Textbox.IsActive; i++) {
+			await BaseTest.PressAsync("a");
+			await Utility.WaitForSeconds(0.3);
+		}
+	}
+
+	/// <summary>
+	/// Holds an input action for the given time, as a player walks.
+	/// </summary>
+	public static async Task HoldAsync(string action, double seconds) {
+		Input.ActionPress(action);
+		await Utility.WaitForSeconds(seconds);
+		Input.ActionRelease(action);
+		await Utility.WaitForSeconds(0.1);
+	}
+
 	public static async Task<(int ExitCode, string Output)> RunAsync(string input, string workingDir = null, params string[] args) {
 		var info = new ProcessStartInfo(OS.GetExecutablePath()) {
 			RedirectStandardInput = true,

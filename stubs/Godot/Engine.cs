@@ -336,6 +336,7 @@ namespace Godot
                     _ => null,
                 };
                 if (shown == null) return;
+                if (node is Control control) shown += $" at {control.GlobalPosition}";
                 Color modulate = item.EffectiveModulate();
                 string tint = modulate == new Color(1, 1, 1) || node is ColorRect ? string.Empty : $" modulate {modulate}";
                 Console.WriteLine($"{node.GetPath()}: {shown}{tint}");
