@@ -249,8 +249,12 @@ public partial class Battle : Control
     {
       _.AnimateToward(new Vector2(_.Position.X, _.Position.Y + 1), "face");
     }
-    // Gold is added once, here; experience is only shown and not applied by this method.
+    // Gold and experience are added once, here; every hero gets the experience.
     Data.Gold += _goldEarned;
+    foreach (var _ in _party)
+    {
+      _.GetCharacter().Xp += _xpEarned;
+    }
 
     SelectOutlines.SetTarget(null);
     _mainPanel.Clear();
@@ -323,9 +327,9 @@ public partial class Battle : Control
     if (target.IsDead) { return; }
     var actorEntity = _currentAction.Actors[0];
     var actor = _currentAction.Actors[0].GetCharacter();
-    // Example: Attack 30 against DefensePercent 0.75 gives floor(22.5) = 22; a crit doubles the
-    // sum with the bonus.
-    var attackValue = Mathf.FloorToInt(actor.Attack * targetChr.DefensePercent);
+    // Defense takes its share off the attack: Attack 30 against DefensePercent 0.25 gives
+    // floor(22.5) = 22; a crit doubles the sum with the bonus.
+    var attackValue = Mathf.FloorToInt(actor.Attack * (1 - targetChr.DefensePercent));
     var targetEvasion = targetChr.RollEvasion();
     var actorHit = actor.RollHit();
     // Ties go to the attacker.
@@ -375,6 +379,11 @@ public partial class Battle : Control
     actorEntity.AnimateToward(target.Position, "attack_jump_land");
     await Utility.WaitForSeconds(0.1f);
     actorEntity.AnimateToward(target.Position, "attack_idle");
+    await ProcessDeath(target);
+  }
+
+  private async Task ProcessDeath(Entity target)
+  {
     // Only a killed target goes on; an enemy is faded and removed and its rewards are added, while
     // a hero stays on the field marked dead.
     if (!target.IsDead) { return; }
@@ -403,13 +412,23 @@ public partial class Battle : Control
       actor.AnimateCurrentDirection("spell_cast");
     }
     await Utility.WaitForSeconds(1);
+    // The users' magic power adds up, as in a combined tech.
+    var magicPower = 0;
+    foreach (var actor in _currentAction.Actors)
+    {
+      magicPower += actor.GetCharacter().MagicPower;
+    }
     foreach (var target in _currentAction.Targets)
     {
       if (!target.IsDead)
       {
-        // Every living target shows 10, and the ability changes no HP here.
-        int amount = 10;
+        // Healing restores the full amount up to MaxHp; other effects lose the target's share of
+        // magic defense, as Attack loses its share of defense.
+        var targetChr = target.GetCharacter();
+        var healing = effect == EffectType.Healing;
+        int amount = Mathf.FloorToInt(magicPower * 4 * (healing ? 1 : 1 - targetChr.MagicDefense / 256f));
         _textPops.PopText(target, $"{amount}", effect);
+        targetChr.Hp = healing ? Mathf.Min(targetChr.Hp + amount, targetChr.MaxHp) : Mathf.Max(targetChr.Hp - amount, 0);
       }
     }
     if (effect == EffectType.Healing)
@@ -420,6 +439,10 @@ public partial class Battle : Control
     foreach (var actor in _currentAction.Actors)
     {
       actor.AnimateCurrentDirection("attack_idle");
+    }
+    foreach (var target in _currentAction.Targets)
+    {
+      await ProcessDeath(target);
     }
   }
 }

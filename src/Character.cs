@@ -211,6 +211,7 @@ namespace PelroVex
             AnimGroup = chr.AnimGroup;
             AttackSound = chr.AttackSound;
             CritSound = chr.CritSound;
+            Abilities = new List<Ability>(chr.Abilities);
         }
 
         public Item GetEquipment(Slot slot)

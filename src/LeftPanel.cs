@@ -16,12 +16,13 @@ public partial class LeftPanel : Control {
     public void Populate(List<Entity> enemies) {
         for (int i = 0; i < _labels.Count; i++) {
             var label = _labels[i];
-            // Labels beyond the enemy count are hidden but never shown again here, so a later call
-            // with more enemies leaves them hidden.
+            // Labels beyond the enemy count are hidden, and shown again for a later call with more
+            // enemies.
             if (enemies.Count <= i) {
                 label.Hide();
                 continue;
             }
+            label.Show();
             label.Text = enemies[i].CharacterName;
         }
     }

@@ -103,7 +103,9 @@ public static class MainScene
 		for (int i = 1; i <= 3; i++)
 		{
 			var action = Add<ActionPanel>(main, "ActionPanel" + i, 96 + (i - 1) * 8, 4, false);
-			action.Set("_pointer", AddLabel(action, "Pointer", 0, 0, ">"));
+			var actionPointer = AddLabel(action, "Pointer", 0, 0, ">");
+			actionPointer.Visible = false;
+			action.Set("_pointer", actionPointer);
 			action.Set("_attackLabel", AddLabel(action, "Attack", 10, 4, "Attack"));
 			action.Set("_techLabel", AddLabel(action, "Tech", 10, 18, "Tech"));
 			action.Set("_itemLabel", AddLabel(action, "Item", 10, 32, "Item"));

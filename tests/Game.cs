@@ -1,3 +1,4 @@
+using System;
 using System.Diagnostics;
 using System.IO;
 using System.Threading.Tasks;
@@ -60,6 +61,41 @@ public static class Game {
 		await Utility.WaitForSeconds(seconds);
 		Input.ActionRelease(action);
 		await Utility.WaitForSeconds(0.1);
+	}
+
+	/// <summary>
+	/// Waits until the condition holds, for at most the given time; tells whether it held.
+	/// </summary>
+	public static async Task<bool> UntilAsync(Func<bool> condition, double seconds) {
+		for (double waited = 0; !condition(); waited += 0.05) {
+			if (waited >= seconds) {
+				return false;
+			}
+			await Utility.WaitForSeconds(0.05);
+		}
+		return true;
+	}
+
+	/// <summary>
+	/// Starts a new game and walks into the goblins east of the start, until the battle has begun.
+	/// </summary>
+	public static async Task StartBattleAsync() {
+		await NewGameAsync();
+		await CloseTextAsync();
+		Input.ActionPress("right");
+		await UntilAsync(() => World.Player.InBattle, 5);
+		Input.ActionRelease("right");
+		await UntilAsync(() => Battle.Started, 5);
+	}
+
+	/// <summary>
+	/// Ends a battle in defeat, as the game does when no hero lives, and waits for the title.
+	/// </summary>
+	public static async Task LoseBattleAsync() {
+		foreach (Entity hero in Battle.Party) {
+			hero.GetCharacter().Hp = 0;
+		}
+		await UntilAsync(() => Find<Title>("Main/Title").Visible, 10);
 	}
 
 	public static async Task<(int ExitCode, string Output)> RunAsync(string input, string workingDir = null, params string[] args) {

@@ -186,8 +186,12 @@ namespace Godot
                 if (now >= waitUntil && commands.TryDequeue(out string command))
                     waitUntil = HandleCommand(tree, command.Trim(), now);
 
-                tree.Root.Walk(node => { if (node.PhysicsOn) Guard(() => node._PhysicsProcess(FRAME_SECONDS)); });
-                tree.Root.Walk(node => { if (node.ProcessOn) Guard(() => node._Process(delta)); });
+                // As in Godot, a node switched on during a pass waits for the next frame, and one
+                // switched off or removed is skipped.
+                foreach (Node node in Collect(tree, node => node.PhysicsOn))
+                    if (node.PhysicsOn && node.IsInsideTree()) Guard(() => node._PhysicsProcess(FRAME_SECONDS));
+                foreach (Node node in Collect(tree, node => node.ProcessOn))
+                    if (node.ProcessOn && node.IsInsideTree()) Guard(() => node._Process(delta));
                 tree.Root.Walk(node => (node as AudioStreamPlayer)?.Advance());
                 Input.EndFrame();
                 context.RunPending();
@@ -201,6 +205,13 @@ namespace Godot
         }
 
         internal static bool Quitting => _quit;
+
+        private static List<Node> Collect(SceneTree tree, Func<Node, bool> filter)
+        {
+            List<Node> nodes = new List<Node>();
+            tree.Root.Walk(node => { if (filter(node)) nodes.Add(node); });
+            return nodes;
+        }
 
         internal static void RequestQuit(int exitCode)
         {
