@@ -81,6 +81,10 @@ public static class Game {
 	/// </summary>
 	public static async Task StartBattleAsync() {
 		await NewGameAsync();
+		// The panels keep their option from the last battle; a new run starts them on Attack.
+		for (int i = 1; i <= 3; i++) {
+			Find<ActionPanel>("Main/Battle/MainPanel/ActionPanel" + i).Index = 0;
+		}
 		await CloseTextAsync();
 		Input.ActionPress("right");
 		await UntilAsync(() => World.Player.InBattle, 5);
