@@ -187,7 +187,11 @@ namespace Godot
                     waitUntil = HandleCommand(tree, command.Trim(), now);
 
                 tree.Root.Walk(node => { if (node.PhysicsOn) Guard(() => node._PhysicsProcess(FRAME_SECONDS)); });
-                tree.Root.Walk(node => { if (node.ProcessOn) Guard(() => node._Process(delta)); });
+                // As in Godot, the pass runs over the nodes processing when it starts: one switched on
+                // during the pass waits for the next frame.
+                List<Node> processing = new List<Node>();
+                tree.Root.Walk(node => { if (node.ProcessOn) processing.Add(node); });
+                processing.ForEach(node => { if (node.ProcessOn && node.IsInsideTree()) Guard(() => node._Process(delta)); });
                 tree.Root.Walk(node => (node as AudioStreamPlayer)?.Advance());
                 Input.EndFrame();
                 context.RunPending();
