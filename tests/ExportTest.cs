@@ -11,7 +11,7 @@ public class ExportTest : BaseTest {
 	protected override async Task RunAsync() {
 		string png = Path.Combine(Game.ExeDir, "gfx", "arlen_icon.png");
 		string map = Path.Combine(Game.ExeDir, "maps", "second.tmj");
-		File.Delete(png);
+		if (File.Exists(png)) File.Delete(png);
 
 		var (_, output) = await Game.RunAsync("wait 1\nquit\n", null, "export");
 		byte[] bytes = File.Exists(png) ? File.ReadAllBytes(png) : new byte[0];
