@@ -118,15 +118,17 @@ public static class Data {
 	}
 
 	public static void Populate(Save save) {
-		// SetDefault runs first so Party, Inventory and StringKeys exist and Gold and inventory
-		// come from Start; the save only overrides keys, index, string keys, party and time.
+		// SetDefault runs first so Party, Inventory and StringKeys exist; the save then overrides
+		// keys, index, string keys, gold, inventory, party and time.
 		SetDefault();
 
 		// These replace the dictionaries SetDefault just cleared with the save's own instances, so
-		// later writes to Keys and StringKeys go into the save object's dictionaries.
+		// later writes to Keys, StringKeys and Inventory go into the save object's dictionaries.
 		Keys = save.Keys;
 		SaveIndex = save.Index;
 		StringKeys = save.StringKeys;
+		Gold = save.Gold;
+		Inventory = save.Inventory;
 
 		Party.Clear();
 		foreach (MemberState ms in save.Party) {

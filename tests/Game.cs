@@ -62,6 +62,18 @@ public static class Game {
 		await Utility.WaitForSeconds(0.1);
 	}
 
+	/// <summary>
+	/// Presses X on the map, waits for the main menu, then presses right until the icon whose
+	/// submenu is named (e.g. "ItemMenu") is chosen.
+	/// </summary>
+	public static async Task OpenMenuAsync(string submenu) {
+		await BaseTest.PressAsync("x");
+		await Utility.WaitForSeconds(1);
+		for (int i = 0; i < 6 && !Find<Control>("Main/MainMenu/" + submenu).Visible; i++) {
+			await BaseTest.PressAsync("right");
+		}
+	}
+
 	public static async Task<(int ExitCode, string Output)> RunAsync(string input, string workingDir = null, params string[] args) {
 		var info = new ProcessStartInfo(OS.GetExecutablePath()) {
 			RedirectStandardInput = true,
