@@ -25,9 +25,9 @@ public partial class EscapeMenu : TextChoice
 		_instance._frameSkipped = false;
 		_instance.Show();
 		_instance.SetProcess(true);
-		_instance.UpdatePointerPosition();
 		// Each time it opens, the cursor starts on the first option, Resume.
 		_instance.Index = 0;
+		_instance.UpdatePointerPosition();
     }
     
     protected override void SelectOption()

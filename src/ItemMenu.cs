@@ -98,7 +98,7 @@ public partial class ItemMenu : Panel
         _itemList.Clear();
         foreach (string key in Data.Inventory.Keys)
         {
-            _itemList.Add(Data.Items[key]);
+            if (Data.Inventory[key] > 0) _itemList.Add(Data.Items[key]);
         }
 
         // The "16" is managed with the blank model item in the scene. See the rows.tscn scene in the editor.
