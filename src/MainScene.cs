@@ -162,12 +162,13 @@ public static class MainScene
 		var equipPanel = Add<EquipPanel>(equip, "EquipPanel");
 		equipPanel.Set("_portrait", Add<TextureRect>(equipPanel, "Portrait"));
 		string[] equipLabels = { "_nameLabel", "_levelLabel", "_classLabel", "_pwrLabel", "_hitLabel", "_magLabel", "_mdefLabel",
-			"_spdLabel", "_evadeLabel", "_defLabel", "_critLabel", "_expLabel", "_nextLabel", "_weaponLabel", "_armorLabel",
-			"_helmetLabel", "_accLabel" };
+			"_spdLabel", "_evadeLabel", "_defLabel", "_critLabel", "_expLabel", "_nextLabel", "_weaponLabel", "_helmetLabel",
+			"_armorLabel", "_accLabel" };
+		// Stats in the right column; the slots beside the slot pointer's rows (Weapon, Helmet, Armor, Accessory).
 		for (int i = 0; i < equipLabels.Length; i++)
-			equipPanel.Set(equipLabels[i], AddLabel(equipPanel, equipLabels[i].Substring(1), 166 + (i / 13) * 70, 4 + (i % 13) * 14));
+			equipPanel.Set(equipLabels[i], AddLabel(equipPanel, equipLabels[i].Substring(1), i < 13 ? 250 : 166, i < 13 ? 4 + i * 14 : 88 + (i - 13) * 14));
 		equip.Set("_mainPanel", equipPanel);
-		var equipList = Add<EquipList>(equip, "EquipList", 0, 240);
+		var equipList = Add<EquipList>(equip, "EquipList", 0, 260);
 		equipList.Set("header", AddLabel(equipList, "Header", 8, 0));
 		equipList.Set("_rowParent", Add<Control>(equipList, "Rows"));
 		var equipRow = new EquipItemRow { Name = "Row" };
