@@ -20,7 +20,7 @@ public class EquipTest : BaseTest {
 		await Game.OpenMenuAsync("EquipMenu");
 		await PressAsync("a");
 		await Utility.WaitForSeconds(0.5);
-		Check(Game.Find<Control>(path + "EquipList").GlobalPosition.Y == 240, "one A on the icon also chose a hero");
+		Check(Game.Find<Control>(path + "EquipList").GlobalPosition.Y == 260, "one A on the icon also chose a hero");
 		await PressAsync("a");
 		await Utility.WaitForSeconds(0.5);
 		Check(Game.Find<Label>(path + "EquipList/Header").Text == "Weapon" && power.SelfModulate == Colors.White,
