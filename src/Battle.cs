@@ -428,7 +428,8 @@ public partial class Battle : Control
         var healing = effect == EffectType.Healing;
         int amount = Mathf.FloorToInt(magicPower * 4 * (healing ? 1 : 1 - targetChr.MagicDefense / 256f));
         _textPops.PopText(target, $"{amount}", effect);
-        targetChr.Hp = healing ? Mathf.Min(targetChr.Hp + amount, targetChr.MaxHp) : Mathf.Max(targetChr.Hp - amount, 0);
+        if (healing) { targetChr.Hp = Mathf.Min(targetChr.Hp + amount, targetChr.MaxHp); }
+        else { targetChr.ReduceHp(amount); }
       }
     }
     if (effect == EffectType.Healing)

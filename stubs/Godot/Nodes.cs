@@ -41,13 +41,6 @@ namespace Godot
         internal static object ConvertTo(object value, Type type)
         {
             if (value == null || type.IsInstanceOfType(value)) return value;
-            if (type.IsArray && value is System.Array source)
-            {
-                System.Array result = System.Array.CreateInstance(type.GetElementType(), source.Length);
-                System.Array.Copy(source, result, source.Length);
-                return result;
-            }
-            if (type.IsEnum) return Enum.ToObject(type, Convert.ToInt64(value, CultureInfo.InvariantCulture));
             return Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
         }
 
