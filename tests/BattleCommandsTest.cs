@@ -43,13 +43,14 @@ public class BattleCommandsTest : BaseTest {
 		await PressAsync("left");
 
 		var wolf = Battle.Enemies[1].GetCharacter();
-		var pop = Game.Find<TextPop>("Main/Battle/TextPops/Pop");
+		// The pops are used in turn, so the miss may show on any of them.
+		var pops = Game.Find<Node>("Main/Battle/TextPops").GetChildren();
 		await PressAsync("down");
 		await PressAsync("a");
 		Check(info.Text == "Wolf", "the pointer did not keep its target");
 		await PressAsync("a");
 		Check(toma.NextAttack, "the attack was not queued");
-		Check(await Game.UntilAsync(() => wolf.Hp < wolf.MaxHp || pop.Text == "Miss", 6), "the attack neither hit nor missed");
+		Check(await Game.UntilAsync(() => wolf.Hp < wolf.MaxHp || System.Linq.Enumerable.Any(pops, pop => ((TextPop)pop).Visible && ((TextPop)pop).Text == "Miss"), 6), "the attack neither hit nor missed");
 		Check(await Game.UntilAsync(() => Battle.Party.Exists(hero => hero.GetCharacter().Hp < hero.GetCharacter().MaxHp), 15),
 			"the enemies did not attack");
 		await Game.LoseBattleAsync();
