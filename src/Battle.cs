@@ -324,7 +324,8 @@ public partial class Battle : Control
   {
     var target = _currentAction.Targets[0];
     var targetChr = target.GetCharacter();
-    if (target.IsDead) { return; }
+    // An attacker killed while its attack waited in the queue does not strike.
+    if (target.IsDead || _currentAction.Actors[0].IsDead) { return; }
     var actorEntity = _currentAction.Actors[0];
     var actor = _currentAction.Actors[0].GetCharacter();
     // Defense takes its share off the attack: Attack 30 against DefensePercent 0.25 gives

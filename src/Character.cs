@@ -194,6 +194,7 @@ namespace PelroVex
             // Stats are rebuilt from the source's item IDs through Equip, not copied, so they
             // follow the current item data. An unknown or empty ID leaves that slot empty and its
             // ID null.
+            WeaponId = HelmetId = ArmorId = AccessoryId = null;
             EquipmentStats = new Dictionary<Slot, EquipStats>
             {
                 { Slot.Weapon, new EquipStats() },

@@ -352,13 +352,14 @@ public static class Data {
 
 	private static bool LoadCharacters(string path) {
 		Debug.Log("Loading Character Data...");
-		Characters = new Dictionary<string, Character>();
 
 		Collection collection = Utility.LoadJsonFromFile<Collection>(path);
 		if (collection == null) {
 			Debug.Log("Error Loading Character JSON");
 			return false;
 		}
+		// Replaced only once the file has loaded, so a broken external file keeps the bundled data.
+		Characters = new Dictionary<string, Character>();
 
 		foreach (Character character in collection.Characters) {
 			// Templates start at full Hp and Mp; party members copy from them.
@@ -374,13 +375,14 @@ public static class Data {
 
 	private static bool LoadAbilities(string path) {
 		Debug.Log("Loading Ability Data...");
-		Abilities = new Dictionary<string, Ability>();
 
 		Collection collection = Utility.LoadJsonFromFile<Collection>(path);
 		if (collection == null) {
 			Debug.Log("Error Loading Ability JSON");
 			return false;
 		}
+		// Replaced only once the file has loaded, so a broken external file keeps the bundled data.
+		Abilities = new Dictionary<string, Ability>();
 
 		foreach (Ability ability in collection.Abilities) {
 			Abilities[ability.Id] = ability;
@@ -408,13 +410,14 @@ public static class Data {
 
 	private static bool LoadItems(string path) {
 		Debug.Log("Loading Item Data...");
-		Items = new Dictionary<string, Item>();
 
 		Collection collection = Utility.LoadJsonFromFile<Collection>(path);
 		if (collection == null) {
 			Debug.Log("Error Loading Item JSON");
 			return false;
 		}
+		// Replaced only once the file has loaded, so a broken external file keeps the bundled data.
+		Items = new Dictionary<string, Item>();
 
 		foreach (Item item in collection.Items) {
 			Items[item.Id] = item;

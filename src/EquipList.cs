@@ -86,9 +86,8 @@ public partial class EquipList : Control
       }
     }
     
-    // Rows exist only up to MAX_ROWS, so more than ten matching owned items makes _rowList[i]
-    // throw; items past ten are not shown.
-    for (var i=0; i<_itemList.Count; i++)
+    // Rows exist only up to MAX_ROWS; items past ten are not shown.
+    for (var i=0; i<_itemList.Count && i<MAX_ROWS; i++)
     {
       _rowList[i].Populate(_itemList[i].Name);
     }

@@ -28,10 +28,11 @@ public partial class RightPanel : NinePatchRect
 
 	public void SetMemberSelected(Entity entity, bool val)
 	{
-		// Relies on party order matching slot order; unknown entities are ignored.
+		// Relies on party order matching slot order; unknown entities and those past the slots are
+		// ignored.
 		var index = _entities.IndexOf(entity);
 
-		if (index < 0)
+		if (index < 0 || index >= _members.Length)
 		{
 			return;
 		}

@@ -49,14 +49,14 @@ public partial class TextChoice : Control
 		{
 			return false;
 		}
-		if (Gamepad.UpPressed())
+		if (Gamepad.UpPressed() && _activeOptionsCount > 0)
 		{
 			// Wraps upward: with 3 options, Up from 0 goes to 2.
 			Index = Index == 0 ? _activeOptionsCount - 1 : Index - 1;
 			UpdatePointerPosition();
 			Sounds.Play("cursor.ogg");
 		}
-		else if (Gamepad.DownPressed())
+		else if (Gamepad.DownPressed() && _activeOptionsCount > 0)
 		{
 			// Wraps downward: with 3 options, Down from 2 goes to 0.
 			Index = (Index + 1) % _activeOptionsCount;

@@ -1,6 +1,7 @@
 using Godot;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 
 namespace PelroVex;
@@ -184,8 +185,8 @@ public partial class Textbox : Control
 		}
 
 		// The timeout only fires while unpaused, yet the deadline keeps running, so it may fire as
-		// soon as the pause ends.
-		if (World.Paused == false && Time.GetUnixTimeFromSystem() >= _timeoutTime)
+		// soon as the pause ends. Choices wait for the player's pick.
+		if (World.Paused == false && !_textChoice.Visible && Time.GetUnixTimeFromSystem() >= _timeoutTime)
 		{
 			NextPressed();
 			return;
@@ -314,9 +315,9 @@ public partial class Textbox : Control
 			return text;
 		}
 
-		// Replaces every character ID found; an ID that is a prefix of another may match inside
-		// the longer one.
-		foreach (var kvp in Data.Characters)
+		// Replaces every character ID found, longest first, so an ID that is a prefix of another
+		// does not match inside the longer one.
+		foreach (var kvp in Data.Characters.OrderByDescending(c => c.Value.Id.Length))
 		{
 			if (text.Contains("~#" + kvp.Value.Id))
 			{

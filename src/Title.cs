@@ -119,6 +119,7 @@ namespace PelroVex
                 // On failure the fade is dropped and input turned back on so the player can choose
                 // again.
                 SetProcess(true);
+                _textChoice.Show();
                 Fader.HideImmediate();
                 Debug.Log("Game failed to start.");
             }

@@ -320,7 +320,7 @@ public static class Utility {
         // Check existing binary, write if needed
         if(File.Exists(path)) {
             byte[] existingBytes = LoadFileBytes(path);
-            if (existingBytes?.Length == bytes.Length) {
+            if (bytes.AsSpan().SequenceEqual(existingBytes)) {
                 return true; // Already written
             }
         }

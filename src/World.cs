@@ -166,8 +166,9 @@ public partial class World : Node2D
 
     public static bool GetObs(float x, float y)
     {
-        // Pixel positions map to tiles by dividing by 16, so (40, 20) falls in tile (2, 1).
-        return GetObs((int)(x / TILE_SIZEF), (int)(y / TILE_SIZEF));
+        // Pixel positions map to tiles by dividing by 16 and rounding down, so (40, 20) falls in
+        // tile (2, 1) and (-5, 20) in tile (-1, 1), off the map.
+        return GetObs(Mathf.FloorToInt(x / TILE_SIZEF), Mathf.FloorToInt(y / TILE_SIZEF));
     }
 
     public static bool GetObs(Vector2 position)
@@ -404,10 +405,12 @@ public partial class World : Node2D
         _entities.Clear();
 
         Node? entityLayerNode = _map.FindChild(ENTITY_LAYER, true);
-        // Without a Node2D entity layer, entities go under World itself. Y-sorting draws lower
-        // entities in front.
+        // Without a Node2D entity layer, entities go under World itself, and the map has none to
+        // load: World's own children are not entities. Y-sorting draws lower entities in front.
         _entityLayer = entityLayerNode is Node2D ? entityLayerNode as Node2D : this;
         _entityLayer.YSortEnabled = true;
+        if (_entityLayer == this)
+            return;
 
         foreach (Node node in _entityLayer.GetChildren())
         {
@@ -427,6 +430,8 @@ public partial class World : Node2D
 
     private void LoadMapProperties()
     {
+        // A map without properties has no scripts; the previous map's are dropped.
+        _mapData = new Collection();
         if (!_map.HasMeta(MAP_PROPERTIES))
             return;
 

@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Threading.Tasks;
 using Godot;
 
@@ -50,9 +51,28 @@ public class BattleCommandsTest : BaseTest {
 		Check(info.Text == "Wolf", "the pointer did not keep its target");
 		await PressAsync("a");
 		Check(toma.NextAttack, "the attack was not queued");
-		Check(await Game.UntilAsync(() => wolf.Hp < wolf.MaxHp || System.Linq.Enumerable.Any(pops, pop => ((TextPop)pop).Visible && ((TextPop)pop).Text == "Miss"), 6), "the attack neither hit nor missed");
+		Check(await Game.UntilAsync(() => wolf.Hp < wolf.MaxHp || pops.Any( pop => ((TextPop)pop).Visible && ((TextPop)pop).Text == "Miss"), 6), "the attack neither hit nor missed");
 		Check(await Game.UntilAsync(() => Battle.Party.Exists(hero => hero.GetCharacter().Hp < hero.GetCharacter().MaxHp), 15),
 			"the enemies did not attack");
+		await Game.LoseBattleAsync();
+
+		// The goblin queues its attack while Toma's blow, which kills it, plays: it does not strike.
+		await Game.StartBattleAsync();
+		Battle.Enemies.ForEach(enemy => enemy.NextAttack = true);
+		Entity goblin = Battle.Enemies[0];
+		goblin.GetCharacter().Hp = 1;
+		goblin.GetCharacter().BaseEvasion = 0;
+		Battle.Party.ForEach(hero => hero.GetCharacter().BaseEvasion = 0);
+		int hp = Battle.Party.Sum(hero => hero.GetCharacter().Hp);
+		await Game.UntilAsync(() => panel.Visible, 5);
+		await PressAsync("a");
+		await PressAsync("a");
+		await Game.UntilAsync(() => Battle.Paused, 2);
+		goblin.NextAttack = false;
+		goblin.Stamina = Entity.MAX_STAMINA;
+		Check(await Game.UntilAsync(() => Battle.Enemies.Count == 1, 6), "Toma's blow did not kill the goblin");
+		await Utility.WaitForSeconds(2);
+		Check(Battle.Party.Sum(hero => hero.GetCharacter().Hp) == hp, "the killed goblin still attacked");
 		await Game.LoseBattleAsync();
 	}
 }

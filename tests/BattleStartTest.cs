@@ -15,6 +15,11 @@ public class BattleStartTest : BaseTest {
 		Check(Game.Find<Camera2D>("Main/World/Camera").Position.X > 200, "the camera did not move to the battle");
 		Check(Game.Find<Label>("Main/Battle/MainPanel/LeftPanel/Label1").Text == "Goblin" && Game.Find<Label>("Main/Battle/MainPanel/LeftPanel/Label2").Text == "Wolf",
 			"the enemies are not listed");
+		// After a battle with one enemy, a battle with two lists both again.
+		var left = Game.Find<LeftPanel>("Main/Battle/MainPanel/LeftPanel");
+		left.Populate(Battle.Enemies.GetRange(0, 1));
+		left.Populate(Battle.Enemies);
+		Check(Game.Find<Label>("Main/Battle/MainPanel/LeftPanel/Label2").Visible, "an enemy name hidden by a smaller battle stays hidden");
 		Check(Game.Find<Label>("Main/Battle/MainPanel/RightPanel/Member/Name").Text == "Arlen" && Game.Find<Label>("Main/Battle/MainPanel/RightPanel/Member/Hp").Text == "120"
 			&& Game.Find<Label>("Main/Battle/MainPanel/RightPanel/Member/Mp").Text == "10", "the party's HP and MP are not listed");
 		var bar = Game.Find<ProgressBar>("Main/Battle/MainPanel/RightPanel/Member3/TimeBar");

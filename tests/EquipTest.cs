@@ -46,5 +46,27 @@ public class EquipTest : BaseTest {
 		Check(names.Contains("Bronze Sword,") && !names.Contains("Iron Sword,"), "the items list does not show the swap: " + names);
 		await PressAsync("b");
 		await Utility.WaitForSeconds(1);
+
+		// Eleven helmets held: the list shows ten, and equipping one still refreshes the panels.
+		await Game.NewGameAsync();
+		await Game.CloseTextAsync();
+		for (int i = 0; i < 10; i++) {
+			Data.Items["helm" + i] = new Item { Id = "helm" + i, Name = "Helm " + i, Type = "Helmet" };
+			Data.AddToInventory("helm" + i);
+		}
+		await Game.OpenMenuAsync("EquipMenu");
+		await PressAsync("a");
+		await Utility.WaitForSeconds(0.5);
+		await PressAsync("a");
+		await Utility.WaitForSeconds(0.5);
+		await PressAsync("down");
+		await PressAsync("a");
+		await PressAsync("a");
+		Check(Data.Party[0].HelmetId == "iron_helm" && Game.Find<Label>(path + "EquipPanel/weaponLabel").SelfModulate == Colors.White,
+			"with more than ten helmets the equip list did not work");
+		await PressAsync("b");
+		await Utility.WaitForSeconds(0.5);
+		await PressAsync("b");
+		await Utility.WaitForSeconds(1);
 	}
 }

@@ -44,5 +44,16 @@ public class TalkTest : BaseTest {
 		await Utility.WaitForSeconds(0.3);
 		Check(text.Text.StartsWith("T") && text.Text.Contains("Thanks"), "the key did not change what the villager says");
 		await Game.CloseTextAsync();
+
+		// A choice in a script that does not pause the world waits past the text timeout.
+		await Game.HoldAsync("down", 0.5);
+		Utility.LoadJsonFromString<Script>("{\"Actions\": [{\"Action\": \"choice\", \"String\": \"Again?\", \"Options\": [{\"String\": \"Yes\", \"Key\": \"villager_yes\"}, {\"String\": \"No\", \"Key\": \"villager_no\"}]}]}").Execute(null);
+		await Utility.WaitForSeconds(6.5);
+		Check(Textbox.IsActive && choice.Visible, "the text timeout closed the choice unpicked");
+		await PressAsync("a");
+		await Utility.WaitForSeconds(0.8);
+		Check(text.Text.StartsWith("Thank y"), "the choice was not picked after the timeout: ");
+		await Game.CloseTextAsync();
+		await Utility.WaitForSeconds(2.5);
 	}
 }
