@@ -406,6 +406,8 @@ public partial class Battle : Control
 
   private async Task ProcessAbility()
   {
+    // A tech whose user fell while it waited in the queue is not cast.
+    if (_currentAction.Actors.Exists(actor => actor.IsDead)) { return; }
     var effect = _currentAction.Ability.Effect;
     Sounds.Play("cast.ogg");
     foreach (var actor in _currentAction.Actors)

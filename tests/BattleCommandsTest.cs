@@ -73,6 +73,24 @@ public class BattleCommandsTest : BaseTest {
 		Check(await Game.UntilAsync(() => Battle.Enemies.Count == 1, 6), "Toma's blow did not kill the goblin");
 		await Utility.WaitForSeconds(2);
 		Check(Battle.Party.Sum(hero => hero.GetCharacter().Hp) == hp, "the killed goblin still attacked");
+
+		// Mira's Cure All waits behind Arlen's attack and she falls first: it is not cast.
+		Entity arlen = Battle.Party[0], mira = Battle.Party[1];
+		Battle.Enemies[0].GetCharacter().Hp = 999;
+		await Game.UntilAsync(() => arlen.IsReady && mira.IsReady, 8);
+		await PressAsync("a");
+		await PressAsync("a");
+		await Game.UntilAsync(() => Battle.Paused, 2);
+		await PressAsync("down");
+		await PressAsync("a");
+		await PressAsync("down");
+		await PressAsync("a");
+		await PressAsync("a");
+		Check(mira.NextAbility?.Id == "cure_all", "Mira's Cure All was not chosen");
+		mira.GetCharacter().Hp = 0;
+		int arlenHp = arlen.GetCharacter().Hp -= 10;
+		await Utility.WaitForSeconds(4);
+		Check(arlen.GetCharacter().Hp == arlenHp, "a fallen hero's tech was still cast");
 		await Game.LoseBattleAsync();
 	}
 }

@@ -67,6 +67,9 @@ public class EquipTest : BaseTest {
 		await PressAsync("b");
 		await Utility.WaitForSeconds(0.5);
 		await PressAsync("b");
+		await Utility.WaitForSeconds(0.5);
+		await PressAsync("b");
 		await Utility.WaitForSeconds(1);
+		Check(!Game.Find<Control>("Main/MainMenu").Visible, "B did not close the menus");
 	}
 }
