@@ -51,7 +51,7 @@ public class BattleCommandsTest : BaseTest {
 		Check(info.Text == "Wolf", "the pointer did not keep its target");
 		await PressAsync("a");
 		Check(toma.NextAttack, "the attack was not queued");
-		Check(await Game.UntilAsync(() => wolf.Hp < wolf.MaxHp || pops.Any( pop => ((TextPop)pop).Visible && ((TextPop)pop).Text == "Miss"), 6), "the attack neither hit nor missed");
+		Check(await Game.UntilAsync(() => wolf.Hp < wolf.MaxHp || pops.Any(pop => ((TextPop)pop).Visible && ((TextPop)pop).Text == "Miss"), 6), "the attack neither hit nor missed");
 		Check(await Game.UntilAsync(() => Battle.Party.Exists(hero => hero.GetCharacter().Hp < hero.GetCharacter().MaxHp), 15),
 			"the enemies did not attack");
 		await Game.LoseBattleAsync();

@@ -52,7 +52,7 @@ public class TalkTest : BaseTest {
 		Check(Textbox.IsActive && choice.Visible, "the text timeout closed the choice unpicked");
 		await PressAsync("a");
 		await Utility.WaitForSeconds(0.8);
-		Check(text.Text.StartsWith("Thank y"), "the choice was not picked after the timeout: ");
+		Check(text.Text.StartsWith("Thank y"), "the choice was not picked after the timeout");
 		await Game.CloseTextAsync();
 		await Utility.WaitForSeconds(2.5);
 	}
