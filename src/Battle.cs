@@ -71,7 +71,7 @@ public partial class Battle : Control
       var member = party[i];
       // Only the first three party members fight; the rest are hidden and left out of _party, so
       // every index into _party stays below 3.
-      var inBattle = i < 3;
+      var inBattle = i < Data.PARTY_LIMIT;
       member.InBattle = inBattle;
       member.Visible = inBattle;
       if (inBattle) { _party.Add(member); }
@@ -103,29 +103,29 @@ public partial class Battle : Control
     Music.StopStream();
     await Utility.WaitForSeconds(0.5f);
     // Requires at least one party member, because each enemy turns toward _party[0].
-    foreach (var _ in _enemies)
+    foreach (var enemy in _enemies)
     {
-      _.Sprite.ClearOveride();
+      enemy.Sprite.ClearOverride();
       Sounds.Play("gobalert.ogg");
-      _.AnimateToward(_party[0].Position, "attack_draw");
+      enemy.AnimateToward(_party[0].Position, "attack_draw");
       await Utility.WaitForSeconds(0.25f);
     }
     Show();
     Sounds.Play("shing.ogg");
-    foreach (var _ in _party)
+    foreach (var member in _party)
     {
-      _.Stamina = 0;
-      _.AnimateToward(_enemies[0].Position, "attack_draw");
+      member.Stamina = 0;
+      member.AnimateToward(_enemies[0].Position, "attack_draw");
     }
     await Utility.WaitForSeconds(0.25f);
-    foreach (var _ in _party)
+    foreach (var member in _party)
     {
-      _.AnimateToward(_enemies[0].Position, "attack_idle");
+      member.AnimateToward(_enemies[0].Position, "attack_idle");
       await Utility.WaitForSeconds(0.05f);
     }
-    foreach (var _ in _enemies)
+    foreach (var enemy in _enemies)
     {
-      _.AnimateToward(_party[0].Position, "attack_idle");
+      enemy.AnimateToward(_party[0].Position, "attack_idle");
       await Utility.WaitForSeconds(0.05f);
     }
     Music.PlayStream(Data.Start.BattleMusic, Data.Start.BattleMusicVolume);
@@ -245,15 +245,15 @@ public partial class Battle : Control
 
   private async void ProcessVictoryAsync()
   {
-    foreach (var _ in _party)
+    foreach (var member in _party)
     {
-      _.AnimateToward(new Vector2(_.Position.X, _.Position.Y + 1), "face");
+      member.AnimateToward(new Vector2(member.Position.X, member.Position.Y + 1), "face");
     }
     // Gold and experience are added once, here; every hero gets the experience.
     Data.Gold += _goldEarned;
-    foreach (var _ in _party)
+    foreach (var member in _party)
     {
-      _.GetCharacter().Xp += _xpEarned;
+      member.GetCharacter().Xp += _xpEarned;
     }
 
     SelectOutlines.SetTarget(null);
@@ -344,12 +344,11 @@ public partial class Battle : Control
     // Stops 24 units short of the target on the attacker's side, so the two sprites do not
     // overlap.
     var destination = target.Position + (afterHitNormal * 24);
-    // This value is the movement speed passed to MoveToPosition, not a reward.
-    var experience = isCrit ? 20 : 10;
+    var speed = isCrit ? 20 : 10;
     var animation = isCrit ? "attack_jump" : "run";
 
     actorEntity.AnimateToward(target.Position, animation);
-    await actorEntity.MoveToPosition(destination, experience);
+    await actorEntity.MoveToPosition(destination, speed);
 
     actorEntity.AnimateToward(target.Position, isCrit ? "crit" : "attack");
     if (didHit)
