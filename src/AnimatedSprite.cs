@@ -11,7 +11,7 @@ namespace PelroVex
         int _animFrame;
         int _frameWidth = 64;
         int _frameHeight = 64;
-        int _frameRowCount = 16;
+        int _framesPerRow = 16;
         int[] _currentAnimation;
         bool _loop;
         bool _override;
@@ -21,7 +21,7 @@ namespace PelroVex
         Vector2 _regionRectPosition;
         Anim _currentAnim;
 
-        public void ClearOveride()
+        public void ClearOverride()
         {
             _override = false;
         }
@@ -37,7 +37,7 @@ namespace PelroVex
             // Unknown or empty groups fall back to "core".
             if (string.IsNullOrEmpty(groupId) || !Data.AnimGroups.ContainsKey(groupId))
             {
-                groupId = "core";
+                groupId = Anim.DEFAULT_GROUP;
             }
 
             // If "core" is also missing, the previous frame size and column count are kept.
@@ -46,7 +46,7 @@ namespace PelroVex
                 var group = Data.AnimGroups[groupId];
                 _frameWidth = group.Width;
                 _frameHeight = group.Height;
-                _frameRowCount = group.Columns;
+                _framesPerRow = group.Columns;
                 _regionRect.Size = new Vector2(_frameWidth, _frameHeight);
             }
             // Only animations from the chosen group stay. Add throws if two entries in the group
@@ -91,7 +91,7 @@ namespace PelroVex
 
         public void SetAnimation(string name, bool over = false)
         {
-            // While the lock is held, every request is ignored until ClearOveride is called.
+            // While the lock is held, every request is ignored until ClearOverride is called.
             if (_override)
             {
                 return;
@@ -142,10 +142,9 @@ namespace PelroVex
                 return;
             }
             _frame = frame;
-            // _frameRowCount is frames per row. With frame 18, 16 per row and 64x64 cells, X =
-            // 2*64 = 128 and Y = 1*64 = 64.
-            _regionRectPosition.X = (_frame % _frameRowCount) * _frameWidth;
-            _regionRectPosition.Y = Mathf.FloorToInt(frame / _frameRowCount) * _frameHeight;
+            // With frame 18, 16 frames per row and 64x64 cells, X = 2*64 = 128 and Y = 1*64 = 64.
+            _regionRectPosition.X = (_frame % _framesPerRow) * _frameWidth;
+            _regionRectPosition.Y = Mathf.FloorToInt(frame / _framesPerRow) * _frameHeight;
             _regionRect.Position = _regionRectPosition;
             RegionRect = _regionRect;
         }

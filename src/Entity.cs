@@ -239,11 +239,11 @@ namespace PelroVex
             if (script == null || !script.CanExecute())
                 return false;
 
-            // The NPC faces the player before its script runs. ClearOveride first drops any forced
+            // The NPC faces the player before its script runs. ClearOverride first drops any forced
             // animation that SetAnimation with over set would otherwise keep playing.
             if (_faceOnInteract && World.Player != null)
             {
-                _sprite.ClearOveride();
+                _sprite.ClearOverride();
                 AnimateToward(World.Player.Position, "face");
             }
                 
