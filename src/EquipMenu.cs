@@ -143,8 +143,8 @@ namespace PelroVex {
       if (_panelSlideCounter >= CHAR_POINTER_Y_SPACING) {
         _panelSlideDirection = 0;
         _panelSlideCounter = 0;
-        // Holds the row offset in pixels while resting; it must match CHAR_POINTER_Y_SPACING.
-        _panelSlideAmount = -60 * _charOffset;
+        // Holds the row offset in pixels while resting.
+        _panelSlideAmount = -CHAR_POINTER_Y_SPACING * _charOffset;
       }
     }
 
@@ -339,7 +339,7 @@ namespace PelroVex {
         break;
       case MenuMode.SelectItem:
         // The item pointer stops at 10 rows, and also at the end of the list when it is shorter.
-        if (_itemIndex + 1 < 10 && _itemIndex + 1 < _equipList.ItemCount()) {
+        if (_itemIndex + 1 < EquipList.MAX_ROWS && _itemIndex + 1 < _equipList.ItemCount()) {
           _itemIndex++;
           Sounds.Play("cursor.ogg");
           UpdatePointerPosition();

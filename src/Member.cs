@@ -62,7 +62,7 @@ public partial class Member : Control
 
 	private void SetProgressBar()
 	{
-		_progressBar.MaxValue = 10;
+		_progressBar.MaxValue = Entity.MAX_STAMINA;
 		_progressBar.Value = _entity.Stamina;
 	}
 

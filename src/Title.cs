@@ -156,7 +156,7 @@ namespace PelroVex
 
             // Start X and Y are in tiles of 16 pixels; for example tile (3, 5) becomes position
             // (48, 80).
-            return World.MapSwitch(Data.Start.Map, new Vector2(Data.Start.X * 16f, Data.Start.Y * 16f));
+            return World.MapSwitch(Data.Start.Map, new Vector2(Data.Start.X * World.TILE_SIZEF, Data.Start.Y * World.TILE_SIZEF));
         }
 
         async Task OpenLoadMenu()

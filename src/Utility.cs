@@ -139,7 +139,7 @@ public static class Utility {
     }
 
     public static AudioStreamOggVorbis LoadExternalOgg(string filename) {        
-        string filepath = GetFilePath(filename, "audio");
+        string filepath = GetFilePath(filename, Data.AUDIO_PATH);
         if (!File.Exists(filepath))
             return null;
 
@@ -156,7 +156,7 @@ public static class Utility {
     }
 
     public static Node2D LoadExternalMap(string filename) {
-        string filepath = GetFilePath(filename, "maps");
+        string filepath = GetFilePath(filename, Data.MAPS_PATH);
 
         try {
             return Importer.Import(filepath);
@@ -167,7 +167,7 @@ public static class Utility {
     }
 
     public static Texture2D LoadExternalImage(string filename) {
-        string filepath = GetFilePath(filename, "gfx");
+        string filepath = GetFilePath(filename, Data.GFX_PATH);
         if(!File.Exists(filepath))
             return null;
         try {

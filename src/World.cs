@@ -464,7 +464,7 @@ public partial class World : Node2D
         }
 
         // A null result becomes an empty collection, so script lookups still work.
-        Collection col = Utility.LoadJsonFromFile<Collection?>(Utility.GetFilePath(data, "maps"));
+        Collection col = Utility.LoadJsonFromFile<Collection?>(Utility.GetFilePath(data, Data.MAPS_PATH));
         _mapData = col == null ? new Collection() : col;
         _mapData.Sanitize();
 
@@ -577,7 +577,7 @@ public partial class World : Node2D
 
         Party.Clear();
         // At most three party members walk the map.
-        int count = Mathf.Min(Data.Party.Count, 3);
+        int count = Mathf.Min(Data.Party.Count, Data.PARTY_LIMIT);
         while (Party.Count != count)
         {
             if (Party.Count > count)
