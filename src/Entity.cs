@@ -491,7 +491,6 @@ namespace PelroVex
             AnimateToward(target, "run");
             await MoveToPosition(target, speed);
             AnimateToward(faceToward, "face");
-            return;
         }
     }
 }

@@ -95,8 +95,7 @@ public partial class TechPanel : NinePatchRect
 
         Sounds.Play("cursor.ogg");
 
-        int i = _index;
-        Ability option = _options[i];
+        Ability option = _options[_index];
         foreach (var id in option.CharacterIds)
         {
             var entity = Battle.GetEntityById(id);
@@ -142,8 +141,7 @@ public partial class TechPanel : NinePatchRect
     {
         if (_options.Count == 0) { return; }
 
-        int i = _index;
-        Ability option = _options[i];
+        Ability option = _options[_index];
         var targets = new List<Entity>();
         foreach (var id in option.CharacterIds)
         {

@@ -156,7 +156,7 @@ public partial class Textbox : Control
 	private void Print()
 	{
 		// below allows go-when-held behavior
-		var curMsec = Godot.Time.GetTicksMsec();
+		var curMsec = Time.GetTicksMsec();
 		// Paced by wall-clock ticks rather than frames, one character per 25 ms at most, whatever
 		// the frame rate.
 		if (curMsec <= _nextPrintMsec)
@@ -242,7 +242,7 @@ public partial class Textbox : Control
 		}
 
 		// get next
-		var next = (string)_queuedText[0];
+		var next = _queuedText[0];
 		_queuedText.RemoveAt(0);
 
 		SetText(next);

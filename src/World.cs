@@ -119,16 +119,16 @@ public partial class World : Node2D
 
         save.Sanitize();
 
-        foreach (Character pm in Data.Party)
+        foreach (Character member in Data.Party)
         {
             save.Party.Add(new MemberState() {
-                Id = pm.Id,
-                Level = pm.Level,
-                Xp = pm.Xp,
-                Hp = pm.Hp,
-                Mp = pm.Mp,
-                MaxHp = pm.MaxHp,
-                MaxMp = pm.MaxMp
+                Id = member.Id,
+                Level = member.Level,
+                Xp = member.Xp,
+                Hp = member.Hp,
+                Mp = member.Mp,
+                MaxHp = member.MaxHp,
+                MaxMp = member.MaxMp
             });
         }
 
@@ -464,8 +464,7 @@ public partial class World : Node2D
         }
 
         // A null result becomes an empty collection, so script lookups still work.
-        Collection col = Utility.LoadJsonFromFile<Collection?>(Utility.GetFilePath(data, Data.MAPS_PATH));
-        _mapData = col == null ? new Collection() : col;
+        _mapData = Utility.LoadJsonFromFile<Collection?>(Utility.GetFilePath(data, Data.MAPS_PATH)) ?? new Collection();
         _mapData.Sanitize();
 
         if (!string.IsNullOrEmpty(_music))
