@@ -5,16 +5,16 @@ public static class Debug {
     /// Accumulates every logged line for the whole session and is never trimmed.
     /// </summary>
     public static string History {get;set;}
-	public static void Log(string val) {
-        History += val + "\n";
-        Godot.GD.Print(val);
+	public static void Log(string message) {
+        History += message + "\n";
+        Godot.GD.Print(message);
     }
-	public static void Log(object val) {
+	public static void Log(object value) {
 		// Null is logged as a marker so the history keeps a line for every call.
-		if(val == null) {
+		if(value == null) {
 			Log("(null)");
 			return;
 		}
-        Log(val.ToString());
+        Log(value.ToString());
     }
 }

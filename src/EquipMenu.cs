@@ -30,7 +30,7 @@ namespace PelroVex {
     private float _panelSlideEquipAmount = 0.0f;
     private float _panelSlideCounter;
     private Vector2 _equipListStartPos;
-    private Vector2[] charPanelStartPosition;
+    private Vector2[] _charPanelStartPositions;
 
     // cursor parameters
     private const float CHAR_POINTER_X = 2;
@@ -65,9 +65,9 @@ namespace PelroVex {
       // Start positions are captured once, here; every slide is applied as an offset from them,
       // never from the current position.
       _equipListStartPos = _equipList.GlobalPosition;
-      charPanelStartPosition = new Godot.Vector2[_characterPanels.Length];
+      _charPanelStartPositions = new Vector2[_characterPanels.Length];
       for (int i = 0; i < _characterPanels.Length; i++) {
-        charPanelStartPosition[i] = _characterPanels[i].GlobalPosition;
+        _charPanelStartPositions[i] = _characterPanels[i].GlobalPosition;
       }
     }
 
@@ -153,7 +153,7 @@ namespace PelroVex {
       // character panels at the same time.
       var position = new Vector2(0, _panelSlideAmount + _panelSlideEquipAmount);
       for (int i = 0; i < _characterPanels.Length; i++) {
-        _characterPanels[i].GlobalPosition = charPanelStartPosition[i] + position;
+        _characterPanels[i].GlobalPosition = _charPanelStartPositions[i] + position;
       }
     }
 

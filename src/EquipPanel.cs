@@ -153,24 +153,24 @@ public partial class EquipPanel : Node
     /// </summary>
     public void HighlightStat(Stat stat, int difference)
     {
-		Color c;
+		Color color;
 		if (difference > 0) {
-			c = Colors.Yellow;
+			color = Colors.Yellow;
 		} else if (difference < 0) {
-			c = Colors.Gray;
+			color = Colors.Gray;
 		} else {
-			c = Colors.White;
+			color = Colors.White;
 		}
-		_statLabels[stat].SelfModulate = c;
+		_statLabels[stat].SelfModulate = color;
     }
     
     /// <summary>
     /// Dims every slot except the chosen one; a slot outside the map leaves all four gray.
     /// </summary>
-    public void HighlightEquip(Slot highlight_slot)
+    public void HighlightEquip(Slot highlightSlot)
     {
 		foreach (Slot slot in _slotLabels.Keys) {
-			if (highlight_slot == slot) {
+			if (highlightSlot == slot) {
 				_slotLabels[slot].SelfModulate = Colors.White;
 			} else {
 				_slotLabels[slot].SelfModulate = Colors.Gray;

@@ -144,9 +144,9 @@ public partial class Fader : ColorRect
 
     #region accesssor
 
-    private void SetAlpha(float val)
+    private void SetAlpha(float alpha)
     {
-        _color.A = val;
+        _color.A = alpha;
         Color = _color;
     }
 

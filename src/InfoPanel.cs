@@ -17,9 +17,9 @@ public partial class InfoPanel : Control
   /// <summary>
   /// An empty or null text hides the panel instead of showing a blank box.
   /// </summary>
-  public static void Populate(string val)
+  public static void Populate(string text)
   {
-    _instance._label.Text = val;
-    _instance.Visible = !String.IsNullOrEmpty(val);
+    _instance._label.Text = text;
+    _instance.Visible = !String.IsNullOrEmpty(text);
   }
 }

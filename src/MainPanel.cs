@@ -98,13 +98,13 @@ public partial class MainPanel : Panel {
 			return;
 		}
 
-		var current = _current != null ? _current.Index : 0;
+		var optionIndex = _current != null ? _current.Index : 0;
 		// If _current is null or not in the list, IndexOf gives -1 and the step lands on the first
 		// panel.
 		var index = _actionPanels.IndexOf(_current);
 		index = (index + 1) % _actionPanels.Count;
 		_current = _actionPanels[index];
-		_current.Index = current;
+		_current.Index = optionIndex;
 
 		if(_current.Visible) {
 			_current.SetActive(true);
@@ -119,13 +119,13 @@ public partial class MainPanel : Panel {
 			return;
 		}
 		
-		var current = _current != null ? _current.Index : 0;
+		var optionIndex = _current != null ? _current.Index : 0;
 		
 		var index = _actionPanels.IndexOf(_current);
 		// Wraps backwards: from the first panel to the last, e.g. index 0 of 3 becomes 2.
 		index = index == 0 ? _actionPanels.Count - 1 : index - 1;
 		_current = _actionPanels[index];
-		_current.Index = current;
+		_current.Index = optionIndex;
 
 		if(_current.Visible) {
 			_current.SetActive(true);
@@ -153,8 +153,8 @@ public partial class MainPanel : Panel {
 		_current.SetActive(true);
 	}
 
-	public void SetMemberSelected(Entity entity, bool val) {
-		_rightPanel.SetMemberSelected(entity, val);
+	public void SetMemberSelected(Entity entity, bool selected) {
+		_rightPanel.SetMemberSelected(entity, selected);
 	}
 
 	public void CharacterReadied(Entity entity) {

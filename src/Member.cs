@@ -66,9 +66,9 @@ public partial class Member : Control
 		_progressBar.Value = _entity.Stamina;
 	}
 
-	public void SetSelected(bool val)
+	public void SetSelected(bool selected)
 	{
-		var targetColor = val ? Colors.Gold : Colors.White;
+		var targetColor = selected ? Colors.Gold : Colors.White;
 
 		if (_nameLabel.Modulate != targetColor)
 		{
@@ -93,27 +93,27 @@ public partial class Member : Control
 		SetProgressBar();
 	}
 
-	private void SetHp(int val)
+	private void SetHp(int hp)
 	{
 		// Labels are only rewritten on change; both start at 0, so a value of 0 leaves the label
 		// text as it was.
-		if (_hp == val)
+		if (_hp == hp)
 		{
 			return;
 		}
 
-		_hp = val;
+		_hp = hp;
 		_hpLabel.Text = $"{_hp}";
 	}
 
-	private void SetMp(int val)
+	private void SetMp(int mp)
 	{
-		if (_mp == val)
+		if (_mp == mp)
 		{
 			return;
 		}
 
-		_mp = val;
+		_mp = mp;
 		_mpLabel.Text = $"{_mp}";
 	}
 

@@ -28,9 +28,9 @@ public partial class PartySlot : Control
 		Visible = true;
 		_characterState = state;
 
-		var c = Data.Characters[state.Id];
-		_icon.Texture = Data.TryGetSprite(c.Icon);
-		_nameLabel.Text = c.Name;
+		var character = Data.Characters[state.Id];
+		_icon.Texture = Data.TryGetSprite(character.Icon);
+		_nameLabel.Text = character.Name;
 		_levelLabel.Text = $"LV {state.Level}";
 		// HP and MP show the member's maximum values.
 		_hpLabel.Text = $"HP {state.MaxHp}";

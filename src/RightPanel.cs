@@ -26,7 +26,7 @@ public partial class RightPanel : NinePatchRect
 		_entities = party;
 	}
 
-	public void SetMemberSelected(Entity entity, bool val)
+	public void SetMemberSelected(Entity entity, bool selected)
 	{
 		// Relies on party order matching slot order; unknown entities and those past the slots are
 		// ignored.
@@ -37,7 +37,7 @@ public partial class RightPanel : NinePatchRect
 			return;
 		}
 
-		_members[index].SetSelected(val);
+		_members[index].SetSelected(selected);
 	}
 
 	public void SetMainPanel(MainPanel mainPanel)

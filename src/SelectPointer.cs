@@ -131,34 +131,34 @@ public partial class SelectPointer : Control
 
 	private void Prev()
 	{
-		int num = _target != null ? _potentialTargets.IndexOf(_target) : 0;
+		int index = _target != null ? _potentialTargets.IndexOf(_target) : 0;
 		// Wraps from the first entry to the last. With 3 targets, index 0 goes to 2. A target
 		// missing from the list gives -1, which steps to -2 and is rejected below.
-		num = ((num == 0) ? (_potentialTargets.Count - 1) : (num - 1));
+		index = index == 0 ? _potentialTargets.Count - 1 : index - 1;
 
-		if (num < 0)
+		if (index < 0)
 		{
 			return;
 		}
 
-		SetTarget(_potentialTargets[num]);
+		SetTarget(_potentialTargets[index]);
 
 		Sounds.Play("cursor.ogg");
 	}
 
 	private void Next()
 	{
-		int num = _target != null ? _potentialTargets.IndexOf(_target) : 0;
+		int index = _target != null ? _potentialTargets.IndexOf(_target) : 0;
 		// Wraps from the last entry to the first. With 3 targets, index 2 goes to 0. A missing
 		// target gives -1 and goes to 0.
-		num = ((num + 1) % _potentialTargets.Count);
+		index = (index + 1) % _potentialTargets.Count;
 
-		if (num < 0)
+		if (index < 0)
 		{
 			return;
 		}
 
-		SetTarget(_potentialTargets[num]);
+		SetTarget(_potentialTargets[index]);
 
 		Sounds.Play("cursor.ogg");
 	}

@@ -47,14 +47,14 @@ public static class Utility {
 			Texture2D res = GD.Load<Texture2D>(resourcePath);
 			res.GetImage().SavePng(outputPath);
 			Debug.Log("Write File: " + outputPath);
-		} catch(System.Exception e) {
+		} catch(Exception e) {
 			Debug.Log("Failed to write resource PNG: " + e.Message);
 		}
 	}
-	public static bool HasCommandLineArgument(string val) {
+	public static bool HasCommandLineArgument(string argument) {
 		string[] args = OS.GetCmdlineArgs();
 		foreach(string arg in args) {
-			if(arg == val)
+			if(arg == argument)
 				return true;
 		}
 
@@ -144,10 +144,9 @@ public static class Utility {
             return null;
 
         try {
-            AudioStreamOggVorbis oggFile = AudioStreamOggVorbis.LoadFromFile(filepath);
             // Missing files return null before loading, and any load exception is logged and
             // turned into null, so callers only ever need a null check.
-            return oggFile ?? null;
+            return AudioStreamOggVorbis.LoadFromFile(filepath);
 
         } catch {
             Debug.Log("Failed to load OGG: " + filepath);
