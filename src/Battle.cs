@@ -428,7 +428,7 @@ public partial class Battle : Control
         // magic defense, as Attack loses its share of defense.
         var targetChr = target.GetCharacter();
         var healing = effect == EffectType.Healing;
-        int amount = Mathf.FloorToInt(magicPower * 4 * (healing ? 1 : 1 - targetChr.MagicDefense / 256f));
+        int amount = Mathf.FloorToInt(magicPower * Character.DAMAGE_MULT * (healing ? 1 : 1 - targetChr.MagicDefense / Character.MAX_STAT));
         _textPops.PopText(target, $"{amount}", effect);
         if (healing) { targetChr.Hp = Mathf.Min(targetChr.Hp + amount, targetChr.MaxHp); }
         else { targetChr.ReduceHp(amount); }

@@ -12,8 +12,8 @@ namespace PelroVex
     {
         public const int HP_CAP = 999;
         public const int STAT_CAP = 99;
-        private const int DAMAGE_MULT = 4;
-        private const float MAX_STAT = 256f;
+        public const int DAMAGE_MULT = 4;
+        public const float MAX_STAT = 256f;
         private const float ATTACK_POWER_MULT = 1.3333f;
         private const float ATTACK_WEAPON_MULT = 0.5555f;
         private const float EXTRA_DAMAGE_DIVISOR = 3f;

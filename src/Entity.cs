@@ -156,13 +156,13 @@ namespace PelroVex
             float speed = _dashing ? _runSpeed : _walkSpeed;
             Vector2 movement = axis * delta * speed;
 
-            // Probe points sit 6 units ahead on the moving axis, at the top and bottom edges
-            // (ENT_HEIGHT), so a wall touching either corner blocks the step. Zero movement counts
-            // as positive and probes the right or lower side.
-            Vector2 xPos = Position + new Vector2(movement.X + (movement.X < 0 ? -6 : 6), -ENT_HEIGHT);
-            Vector2 xPos2 = Position + new Vector2(movement.X + (movement.X < 0 ? -6 : 6), ENT_HEIGHT);
-            Vector2 yPos = Position + new Vector2(-ENT_WIDTH, movement.Y + (movement.Y < 0 ? -4 : 4));
-            Vector2 yPos2 = Position + new Vector2(ENT_WIDTH, movement.Y + (movement.Y < 0 ? -4 : 4));
+            // Probe points sit ENT_WIDTH or ENT_HEIGHT units ahead on the moving axis, at the
+            // entity's edges, so a wall touching either corner blocks the step. Zero movement
+            // counts as positive and probes the right or lower side.
+            Vector2 xPos = Position + new Vector2(movement.X + (movement.X < 0 ? -ENT_WIDTH : ENT_WIDTH), -ENT_HEIGHT);
+            Vector2 xPos2 = Position + new Vector2(movement.X + (movement.X < 0 ? -ENT_WIDTH : ENT_WIDTH), ENT_HEIGHT);
+            Vector2 yPos = Position + new Vector2(-ENT_WIDTH, movement.Y + (movement.Y < 0 ? -ENT_HEIGHT : ENT_HEIGHT));
+            Vector2 yPos2 = Position + new Vector2(ENT_WIDTH, movement.Y + (movement.Y < 0 ? -ENT_HEIGHT : ENT_HEIGHT));
 
             AnimateToward(Position + movement, _dashing ? "run" : "walk");
             // The X-axis entity test moves the rect only horizontally, so a blocker on X does not
