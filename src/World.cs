@@ -407,15 +407,15 @@ public partial class World : Node2D
         Node? entityLayerNode = _map.FindChild(ENTITY_LAYER, true);
         // Without a Node2D entity layer, entities go under World itself, and the map has none to
         // load: World's own children are not entities. Y-sorting draws lower entities in front.
-        _entityLayer = entityLayerNode is Node2D ? entityLayerNode as Node2D : this;
+        _entityLayer = entityLayerNode as Node2D ?? this;
         _entityLayer.YSortEnabled = true;
         if (_entityLayer == this)
             return;
 
         foreach (Node node in _entityLayer.GetChildren())
         {
-            if (node is Node2D)
-                LoadMapNode(node as Node2D);
+            if (node is Node2D node2D)
+                LoadMapNode(node2D);
         }
     }
 
