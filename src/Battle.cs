@@ -324,10 +324,10 @@ public partial class Battle : Control
   {
     var target = _currentAction.Targets[0];
     var targetChr = target.GetCharacter();
-    // An attacker killed while its attack waited in the queue does not strike.
-    if (target.IsDead || _currentAction.Actors[0].IsDead) { return; }
     var actorEntity = _currentAction.Actors[0];
-    var actor = _currentAction.Actors[0].GetCharacter();
+    // An attacker killed while its attack waited in the queue does not strike.
+    if (target.IsDead || actorEntity.IsDead) { return; }
+    var actor = actorEntity.GetCharacter();
     // Defense takes its share off the attack: Attack 30 against DefensePercent 0.25 gives
     // floor(22.5) = 22; a crit doubles the sum with the bonus.
     var attackValue = Mathf.FloorToInt(actor.Attack * (1 - targetChr.DefensePercent));
